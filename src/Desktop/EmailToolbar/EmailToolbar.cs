@@ -266,11 +266,11 @@ public class EmailToolbar : BandObject
                     messageBodyReady = true;
                 }
 
-                if (messageBodyReady.Equals(true))
+                if (messageBodyReady.Equals(true) && !response.StartsWith("."))
                 {
                     if (textLineCount > 0)
                     {
-                        messageBody = messageBody + response;
+                        messageBody = messageBody + response + "\n";
                     }
                     else
                     {
@@ -327,7 +327,7 @@ public class EmailToolbar : BandObject
 
         // Create the 3 addresses
         MailAddress from = new MailAddress(FROM_ADDRESS);
-        MailAddress fromName = new MailAddress(FROM_NAME);
+        MailAddress fromName = new MailAddress(FROM_ADDRESS, FROM_NAME);
         MailAddress to = new MailAddress(address);
 
         MailMessage email = new MailMessage(from, to);
@@ -379,9 +379,6 @@ public class EmailToolbar : BandObject
         webBrowser.Top = 30;
         webBrowser.MinimumSize = new System.Drawing.Size(800, 700);
         webBrowser.DocumentText = messageBody;
-
-        //load message to webBrowser
-        webBrowser.Document.Write(messageBody);
 
         // create button for deleting message
         Button deleteMessageButton = new Button();
@@ -543,6 +540,10 @@ public class EmailToolbar : BandObject
 
     private void ReplyMessageButton_Click(object sender, EventArgs e)
     {
+        // answer the message that is open
+        TO_ADDRESS = messages.RetriveMessageReturnAddress(currentMessageId);
+        SUBJECT = messages.RetriveMessageSubject(currentMessageId);
+        REPLY_MESSAGE_BODY = messages.RetriveMessageBody(currentMessageId);
         OpenNewMessage(REPLY_MESSAGE_BODY + "\n----------\n");
     }
 
@@ -626,6 +627,7 @@ public class EmailToolbar : BandObject
         file.WriteLine(settings[5].ToString());
 
         file.Close();
+        LoadConfig();
         MessageBox.Show("Configuration setting saved.");
         configWindow.Close();
     }
