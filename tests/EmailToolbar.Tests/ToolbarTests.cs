@@ -148,7 +148,7 @@ public class ToolbarTests : IDisposable
         Open("0");
 
         Click("Reply to Message");
-        TextBox[] boxes = Application.OpenForms.Cast<Form>().Last(f => f.Text == "Reply to an email").Controls.OfType<TextBox>().ToArray();
+        TextBox[] boxes = Window("Reply to an email").Controls.OfType<TextBox>().ToArray();
         Assert.Equal("Return-Path: <mailuser@localhost>", boxes[0].Text);
         Assert.Equal("Subject: First one", boxes[1].Text);
         Assert.Equal("First line one\nFirst line two\n\n----------\n", boxes[2].Text.Replace("\r\n", "\n"));
@@ -200,7 +200,13 @@ public class ToolbarTests : IDisposable
 
     static ListView Inbox()
     {
-        return (ListView)Application.OpenForms.Cast<Form>().Last(f => f.Text == "Inbox").Controls[0];
+        return (ListView)Window("Inbox").Controls[0];
+    }
+
+    // the newest open window with this title
+    static Form Window(string text)
+    {
+        return Application.OpenForms.Cast<Form>().Last(f => f.Text == text);
     }
 
     // activates a message of the inbox, as a double-click does
@@ -214,7 +220,7 @@ public class ToolbarTests : IDisposable
     void Write(string to, string subject, string body)
     {
         Click("Write an email");
-        TextBox[] boxes = Application.OpenForms.Cast<Form>().Last(f => f.Text == "Write an email").Controls.OfType<TextBox>().ToArray();
+        TextBox[] boxes = Window("Write an email").Controls.OfType<TextBox>().ToArray();
         boxes[0].Text = to;
         boxes[1].Text = subject;
         boxes[2].Text = body;
