@@ -14,10 +14,10 @@ namespace ToolbarTests
 {
 public class ToolbarTests : IDisposable
 {
-    const string ConfigFile = "C:\\Program Files\\QuabeBex\\BrowserEmail\\BrowserEmail.cfg";
+    static readonly string ConfigFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuabeBex", "BrowserEmail", "BrowserEmail.cfg");
     const string Maildir = "/home/mailuser/Maildir";
     const string NoSuchHost = "no-such-host.invalid";
-    static readonly string[] Settings = { "127.0.0.1", "127.0.0.1", "mailuser", "mailpass", "mailuser@localhost", "Jane Doe" };
+    static readonly string[] Settings = { "127.0.0.1", "127.0.0.1", "mailuser", "mailpass", "jane@localhost", "Jane Doe" };
 
     ToolbarHost.ToolbarHost host;
     List<string> shown = new List<string>();
@@ -42,7 +42,7 @@ public class ToolbarTests : IDisposable
     [Fact]
     public void ViewYourMailListsTheInbox()
     {
-        Deliver("alice@localhost", "First one", "Line one");
+        Deliver("alice@localhost", "First one", "Line one\r\n.Line two\r\nFrom: carol@localhost\r\nSubject: Old one");
         Deliver("bob@localhost", "Second one", "Line one");
         Start(Settings);
 
@@ -50,7 +50,16 @@ public class ToolbarTests : IDisposable
 
         Assert.Empty(shown);
         var rows = Inbox().Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(3).Select(s => s.Text)));
-        Assert.Equal(new[] { "Unread|From: alice@localhost|Subject: First one", "Unread|From: bob@localhost|Subject: Second one" }, rows.OrderBy(r => r));
+        Assert.Equal(new[] { "Unread|From: alice@localhost|First one", "Unread|From: bob@localhost|Second one" }, rows.OrderBy(r => r));
+
+        // a hundred in all
+        for (int i = 2; i < 100; i++)
+        {
+            new SmtpClient("127.0.0.1").Send(new MailMessage("alice@localhost", "mailuser@localhost", "More", "Line one"));
+        }
+        WaitForMessages(100);
+        Click("View your mail");
+        Assert.Equal(100, Inbox().Items.Count);
     }
 
     [Fact]
@@ -106,21 +115,24 @@ public class ToolbarTests : IDisposable
         Write("mailuser@localhost", "Hello", "Line one\r\nLine two");
         Assert.Equal(new[] { "Message sent." }, shown);
         string message = File.ReadAllText(WaitForMessages(1)[0]);
-        Assert.Contains("From: \"Jane Doe\" <mailuser@localhost>", message);
+        Assert.Contains("From: \"Jane Doe\" <jane@localhost>", message);
+        Assert.Contains("Reply-To: jane@localhost", message);
         Assert.Contains("Subject: Hello", message);
         Assert.Contains("\nLine one\nLine two", message);
 
         shown.Clear();
         Start("127.0.0.1", NoSuchHost, "mailuser", "mailpass", "mailuser@localhost", "Jane Doe");
         Write("mailuser@localhost", "Hello", "Line one");
-        Assert.Contains("Unable to send message; check your internet connection and SMTP Server spelling.", shown);
+        Write("mailuser", "Hello", "Line one");
+        Assert.Equal(Enumerable.Repeat("Unable to send message; check your internet connection and SMTP Server spelling.", 2), shown);
+        Assert.Equal(2, Application.OpenForms.Cast<Form>().Count(f => f.Text == "Write an email"));
     }
 
     [Fact]
     public void OpenAMessageAndDeleteIt()
     {
         Deliver("alice@localhost", "First one", "First line one\r\nFirst line two");
-        Deliver("alice@localhost", "Second one", "Second line one\r\nSecond line two");
+        Deliver("alice@localhost", "Second one", "Second line one\r\n.Second line two");
         Deliver("alice@localhost", "Third one", "Third line one\r\nThird line two");
         Start(Settings);
         Click("View your mail");
@@ -128,14 +140,14 @@ public class ToolbarTests : IDisposable
         Open("1");
         Assert.NotNull(Find("Reply to Message"));
         object messages = typeof(EmailToolbar.EmailToolbar).GetField("messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Toolbar);
-        Assert.Equal("Second line one\nSecond line two\n", messages.GetType().GetMethod("RetriveMessageBody").Invoke(messages, new object[] { 1 }));
+        Assert.Equal("Second line one\n.Second line two\n", messages.GetType().GetMethod("RetriveMessageBody").Invoke(messages, new object[] { 1 }));
 
         Click("Delete Message");
         Assert.Empty(shown);
         Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Text == "Message");
         string[] subjects = MailboxFiles().SelectMany(File.ReadAllLines).Where(l => l.StartsWith("Subject: ")).OrderBy(s => s).ToArray();
         Assert.Equal(new[] { "Subject: First one", "Subject: Third one" }, subjects);
-        Assert.Equal(subjects, Inbox().Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text).OrderBy(s => s));
+        Assert.Equal(new[] { "First one", "Third one" }, Inbox().Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text).OrderBy(s => s));
     }
 
     [Fact]
@@ -149,21 +161,27 @@ public class ToolbarTests : IDisposable
 
         Click("Reply to Message");
         TextBox[] boxes = Window("Reply to an email").Controls.OfType<TextBox>().ToArray();
-        Assert.Equal("Return-Path: <mailuser@localhost>", boxes[0].Text);
-        Assert.Equal("Subject: First one", boxes[1].Text);
+        Assert.Equal("<mailuser@localhost>", boxes[0].Text);
+        Assert.Equal("First one", boxes[1].Text);
         Assert.Equal("First line one\nFirst line two\n\n----------\n", boxes[2].Text.Replace("\r\n", "\n"));
         Click("Send Message");
 
         Assert.Equal(new[] { "Message sent." }, shown);
-        Assert.Contains(WaitForMessages(3), f => File.ReadAllText(f).Contains("Subject: Subject: First one"));
+        string reply = WaitForMessages(3).Select(File.ReadAllText).Single(m => m.Contains("----------"));
+        Assert.Contains("\nSubject: First one\n", reply);
     }
 
-    // the toolbar in the example host, with these settings saved, or none
+    // the toolbar in the example host, with these settings saved, or none and no folder for them
     void Start(params string[] settings)
     {
-        File.Delete(ConfigFile);
+        string folder = Path.GetDirectoryName(ConfigFile);
+        if (Directory.Exists(folder))
+        {
+            Directory.Delete(folder, true);
+        }
         if (settings.Length > 0)
         {
+            Directory.CreateDirectory(folder);
             File.WriteAllLines(ConfigFile, settings);
         }
         host = new ToolbarHost.ToolbarHost();

@@ -61,6 +61,7 @@ public class EmailToolbar : BandObject
     private string REPLY_MESSAGE_BODY = "No message body";
     private string FROM_ADDRESS = "No from address set";
     private string FROM_NAME = "No from name set";
+    private string CONFIG_FILE = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuabeBex", "BrowserEmail", "BrowserEmail.cfg");
 
     private Form messageBodyWindow;
     private Form mailListWindow;
@@ -219,6 +220,7 @@ public class EmailToolbar : BandObject
         command = response;
 
         numberOfMessages = ParseNumberOfMessages(command);
+        currentMessages = new int[numberOfMessages + 1];
 
         // loop through messages one by one
         for (int i = 1; i <= numberOfMessages; i++)
@@ -226,7 +228,7 @@ public class EmailToolbar : BandObject
             streamWriter.WriteLine("RETR " + i);
             response = streamReader.ReadLine();
 
-            string toReturnAddress = streamReader.ReadLine();
+            string toReturnAddress = streamReader.ReadLine().Replace("Return-Path: ", "");
             TO_ADDRESS = toReturnAddress;
 
             // set default fillers for each mail
@@ -241,24 +243,24 @@ public class EmailToolbar : BandObject
             // read mail from server
             StringBuilder messageLines = new StringBuilder();
 
-            while (!response.StartsWith("."))
+            while (response != ".")
             {
                 response = streamReader.ReadLine();
 
                 messageLines.AppendLine(response);
 
-                if (response.StartsWith("Return-Path: "))
+                if (!messageBodyReady && response.StartsWith("Return-Path: "))
                 {
-                    TO_ADDRESS = response;
+                    TO_ADDRESS = response.Substring("Return-Path: ".Length);
                 }
-                if (response.StartsWith("From: "))
+                if (!messageBodyReady && response.StartsWith("From: "))
                 {
                     author = response;
                 }
-                if (response.StartsWith("Subject: "))
+                if (!messageBodyReady && response.StartsWith("Subject: "))
                 {
-                    subject = response;
-                    SUBJECT = response;
+                    subject = response.Substring("Subject: ".Length);
+                    SUBJECT = subject;
                 }
 
                 if (response.CompareTo("") == 0)
@@ -266,11 +268,11 @@ public class EmailToolbar : BandObject
                     messageBodyReady = true;
                 }
 
-                if (messageBodyReady.Equals(true) && !response.StartsWith("."))
+                if (messageBodyReady.Equals(true) && response != ".")
                 {
                     if (textLineCount > 0)
                     {
-                        messageBody = messageBody + response + "\n";
+                        messageBody = messageBody + (response.StartsWith("..") ? response.Substring(1) : response) + "\n";
                     }
                     else
                     {
@@ -320,30 +322,32 @@ public class EmailToolbar : BandObject
         return 0;
     }
 
-    private void SendEmail(string address, string subject, string messageBody)
+    private bool SendEmail(string address, string subject, string messageBody)
     {
         SmtpClient sender = new SmtpClient();
         sender.Host = SMTP_SERVER;
 
-        // Create the 3 addresses
-        MailAddress from = new MailAddress(FROM_ADDRESS);
-        MailAddress fromName = new MailAddress(FROM_ADDRESS, FROM_NAME);
-        MailAddress to = new MailAddress(address);
-
-        MailMessage email = new MailMessage(from, to);
-        email.Subject = subject;
-        email.Body = messageBody; 
-        email.ReplyTo = to;
-        email.From=fromName;
-
         try
         {
+            // Create the 3 addresses
+            MailAddress from = new MailAddress(FROM_ADDRESS);
+            MailAddress fromName = new MailAddress(FROM_ADDRESS, FROM_NAME);
+            MailAddress to = new MailAddress(address);
+
+            MailMessage email = new MailMessage(from, to);
+            email.Subject = subject;
+            email.Body = messageBody; 
+            email.ReplyTo = from;
+            email.From=fromName;
+
             sender.Send(email);
         }
         catch (Exception)
         {
             MessageBox.Show("Unable to send message; check your internet connection and SMTP Server spelling.");
+            return false;
         }
+        return true;
     }
 
     private void mailListView_ItemActivate(object sender, EventArgs e)
@@ -378,7 +382,7 @@ public class EmailToolbar : BandObject
         WebBrowser webBrowser = new WebBrowser();
         webBrowser.Top = 30;
         webBrowser.MinimumSize = new System.Drawing.Size(800, 700);
-        webBrowser.DocumentText = messageBody;
+        webBrowser.DocumentText = System.Net.WebUtility.HtmlEncode(messageBody);
 
         // create button for deleting message
         Button deleteMessageButton = new Button();
@@ -533,7 +537,11 @@ public class EmailToolbar : BandObject
     private void sendMessageButton_Click(object sender, EventArgs e)
     {
         NEW_MESSAGE_BODY = messageBodyBox.Text;
-        SendEmail(toBox.Text, subjectBox.Text, messageBodyBox.Text);
+        // keep the message open when it was not sent
+        if (!SendEmail(toBox.Text, subjectBox.Text, messageBodyBox.Text))
+        {
+            return;
+        }
         MessageBox.Show("Message sent.");
         replyMessageWindow.Close();
     }
@@ -574,12 +582,12 @@ public class EmailToolbar : BandObject
     private void LoadConfig()
     {
         // keep the defaults until a configuration has been saved
-        if (!File.Exists("C:\\Program Files\\QuabeBex\\BrowserEmail\\BrowserEmail.cfg"))
+        if (!File.Exists(CONFIG_FILE))
         {
             return;
         }
 
-        StreamReader file = new StreamReader("C:\\Program Files\\QuabeBex\\BrowserEmail\\BrowserEmail.cfg");
+        StreamReader file = new StreamReader(CONFIG_FILE);
 
         System.Collections.ArrayList settings = new System.Collections.ArrayList();
 
@@ -617,7 +625,8 @@ public class EmailToolbar : BandObject
         settings.Add(fromAddressBox.Text);
         settings.Add(fromNameBox.Text);
 
-        StreamWriter file = new StreamWriter("C:\\Program Files\\QuabeBex\\BrowserEmail\\BrowserEmail.cfg");
+        Directory.CreateDirectory(Path.GetDirectoryName(CONFIG_FILE));
+        StreamWriter file = new StreamWriter(CONFIG_FILE);
 
         file.WriteLine(settings[0].ToString());
         file.WriteLine(settings[1].ToString());
