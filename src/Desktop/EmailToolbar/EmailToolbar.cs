@@ -111,7 +111,7 @@ public class EmailToolbar : BandObject
 
         BuildViewMailButton();
         BuildWriteAnEmailButton();
-        BuildSetupPerferencesButton();
+        BuildSetupConfigButton();
 
         RegisterButtons();
 
@@ -298,11 +298,11 @@ public class EmailToolbar : BandObject
         return numberOfMessages;
     }
 
-    public int ParseNumberOfMessages(string command)
+    public int ParseNumberOfMessages(string response)
     {
-        if (command != null && command.Length > 0 && !command.Equals("\n"))
+        if (response != null && response.Length > 0 && !response.Equals("\n"))
         {
-            string inputString = command;
+            string inputString = response;
             char[] delimiterChars = { ' ' };
 
             string[] parseString = inputString.Split(delimiterChars);
@@ -754,7 +754,7 @@ public class EmailToolbar : BandObject
         configWindow.Show();
     }
 
-    private void BuildSetupPerferencesButton()
+    private void BuildSetupConfigButton()
     {
         setupConfigButton = new Button();
         setupConfigButton.Left = writeAnEmailButton.Right;
