@@ -184,7 +184,6 @@ public class EmailToolbar : BandObject
         TcpClient tcpClient = new TcpClient();
 
         int numberOfMessages = 0;
-        string command = null;
         string response = null;
 
         try
@@ -217,9 +216,8 @@ public class EmailToolbar : BandObject
 
         streamWriter.WriteLine("STAT");
         response = streamReader.ReadLine();
-        command = response;
 
-        numberOfMessages = ParseNumberOfMessages(command);
+        numberOfMessages = ParseNumberOfMessages(response);
         currentMessages = new int[numberOfMessages + 1];
 
         // loop through messages one by one
@@ -268,7 +266,7 @@ public class EmailToolbar : BandObject
                     messageBodyReady = true;
                 }
 
-                if (messageBodyReady.Equals(true) && response != ".")
+                if (messageBodyReady && response != ".")
                 {
                     if (textLineCount > 0)
                     {
@@ -284,16 +282,12 @@ public class EmailToolbar : BandObject
 
             REPLY_MESSAGE_BODY = messageBody;
 
-            messageBodyReady = false;
-
             int messageId = messages.StoreMessage(toReturnAddress, author, subject, messageBody);
             currentMessages[i] = messageId;
         }
 
         streamWriter.WriteLine("QUIT");
         response = streamReader.ReadLine();
-        
-        response = null;
 
         return numberOfMessages;
     }
@@ -302,10 +296,9 @@ public class EmailToolbar : BandObject
     {
         if (response != null && response.Length > 0 && !response.Equals("\n"))
         {
-            string inputString = response;
             char[] delimiterChars = { ' ' };
 
-            string[] parseString = inputString.Split(delimiterChars);
+            string[] parseString = response.Split(delimiterChars);
 
             int numberOfMessages;
 
@@ -353,10 +346,9 @@ public class EmailToolbar : BandObject
     private void mailListView_ItemActivate(object sender, EventArgs e)
     {
         ListView mailListView = (ListView)sender;
-        System.Windows.Forms.ListView.SelectedListViewItemCollection items = mailListView.SelectedItems;
-        ListViewItem item = items[0];
+        ListViewItem item = mailListView.SelectedItems[0];
         currentMessageId = int.Parse(item.Name);
-        OpenMessageBody(messages.RetriveMessageBody(int.Parse(item.Name)).ToString());
+        OpenMessageBody(messages.RetriveMessageBody(currentMessageId));
     }
 
     private void ViewMailButton_Click(object sender, EventArgs e)
@@ -823,43 +815,33 @@ class Messages
         // increment message count
         messageCount++;
 
-        int currentMessageCount = messageCount;
-
-        this.messageId.Add(currentMessageCount);
+        this.messageId.Add(messageCount);
         this.messageReturnAddress.Add(messageReturnAddress);
         this.messageAuthor.Add(messageAuthor);
         this.messageSubject.Add(messageSubject);
         this.messageBody.Add(messageBody);
         
-        return currentMessageCount;
+        return messageCount;
     }
 
     public string RetriveMessageReturnAddress(int messageId)
     {
-        string returnValue = null;
-        returnValue = this.messageReturnAddress[messageId].ToString();
-        return returnValue;
+        return this.messageReturnAddress[messageId].ToString();
     }
 
     public string RetriveMessageAuthor(int messageId)
     {
-        string returnValue = null;
-        returnValue = this.messageAuthor[messageId].ToString();
-        return returnValue;
+        return this.messageAuthor[messageId].ToString();
     }
 
     public string RetriveMessageSubject(int messageId)
     {
-        string returnValue = null;
-        returnValue = this.messageSubject[messageId].ToString();
-        return returnValue;
+        return this.messageSubject[messageId].ToString();
     }
 
     public string RetriveMessageBody(int messageId)
     {
-        string returnValue = null;
-        returnValue = this.messageBody[messageId].ToString();
-        return returnValue;
+        return this.messageBody[messageId].ToString();
     }
 }
 }
